@@ -207,7 +207,7 @@ namespace DRATAFEN.Classes
                 // Fallback image when the file cannot be read. It is a 1024x1024 flat gray (224 in
                 // every channel), so callers still receive a bitmap to show.
                 bmp = new Bitmap(1024, 1024, PixelFormat.Format24bppRgb);
-                BitmapData data = bmp.LockBits(new Rectangle(0, 0, 1024, 1024), ImageLockMode.ReadOnly, bmp.PixelFormat);
+                BitmapData data = bmp.LockBits(new Rectangle(0, 0, 1024, 1024), ImageLockMode.WriteOnly, bmp.PixelFormat);
                 unsafe
                 {
                     int bytesPerPixel = 3;
@@ -240,7 +240,7 @@ namespace DRATAFEN.Classes
             double step = Math.Abs(Convert.ToDouble(M - m));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
 
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
             if (!zeroiswhite)
             {
                 
@@ -316,7 +316,7 @@ namespace DRATAFEN.Classes
             double step = Math.Abs(Convert.ToDouble(M - m));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
 
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
             if (!zeroiswhite)
             {
                 unsafe
@@ -380,7 +380,7 @@ namespace DRATAFEN.Classes
             double step = Math.Abs(Convert.ToDouble(max - min));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
             
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
             if (!zeroiswhite)
             {
 
@@ -438,7 +438,7 @@ namespace DRATAFEN.Classes
             double step = Math.Abs(Convert.ToDouble(max - min));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
 
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
             if (!zeroiswhite)
             {
                 unsafe
@@ -449,9 +449,9 @@ namespace DRATAFEN.Classes
                         byte* row = (byte*)data.Scan0 + (i * data.Stride);
                         for (int j = 0; j < data.Width; j++)
                         {
-                            // The cast to byte happens before the clamp, so the clamp checks act
-                            // on a value that is already 0..255.
-                            color = (byte)(Convert.ToDouble(pixels16[i * data.Width + j] - min) * 255 / step);
+                            // Clamped to 0..255 before the cast to byte, so a pixel outside
+                            // min..max (as after invertimage) shows black or white.
+                            color = (byte)Math.Max(0, Math.Min(255, Convert.ToDouble(pixels16[i * data.Width + j] - min) * 255 / step));
                             if (color > 255)
                                 color = 255;
                             if (color < 0)
@@ -476,7 +476,7 @@ namespace DRATAFEN.Classes
                         byte* row = (byte*)data.Scan0 + (i * data.Stride);
                         for (int j = 0; j < data.Width; j++)
                         {
-                            color = (byte)(Convert.ToDouble(max - pixels16[i * data.Width + j]) * 255 / step);
+                            color = (byte)Math.Max(0, Math.Min(255, Convert.ToDouble(max - pixels16[i * data.Width + j]) * 255 / step));
                             if (color > 255)
                                 color = 255;
                             if (color < 0)
@@ -536,7 +536,7 @@ namespace DRATAFEN.Classes
             int min = 100000;
             for (int i = 0; i < calc.Height; i++)
             {
-                for (int j = calc.X; j <= calc.X + calc.Width; j++)
+                for (int j = calc.X; j < calc.X + calc.Width; j++)
                 {
                     if (pixels8[j + (i + calc.Y) * Width] > max)
                         max = pixels8[j + (i + calc.Y) * Width];
@@ -552,7 +552,7 @@ namespace DRATAFEN.Classes
             int min = 100000;
             for (int i = 0; i < calc.Height; i++)
             {
-                for (int j = calc.X; j <= calc.X + calc.Width; j++)
+                for (int j = calc.X; j < calc.X + calc.Width; j++)
                 {
                     if (pixels16[j + (i + calc.Y) * Width] > max)
                         max = pixels16[j + (i + calc.Y) * Width];
@@ -707,9 +707,9 @@ namespace DRATAFEN.Classes
             float mainvalue=0;
             if (calc.Height >= 5)
             {
-                for (int i = 0; i < calc.Height-3; i++)
+                for (int i = 0; i < calc.Height-4; i++)
                 {
-                    for (int j = calc.X; j <= calc.X + calc.Width; j++)
+                    for (int j = calc.X; j < calc.X + calc.Width; j++)
                     {
                         max = 0;
                         min = 10000;
@@ -731,7 +731,7 @@ namespace DRATAFEN.Classes
             {
                 for (int i = 0; i < calc.Height ; i++)
                 {
-                    for (int j = calc.X; j <= calc.X + calc.Width-3; j++)
+                    for (int j = calc.X; j <= calc.X + calc.Width-5; j++)
                     {
                         max = 0;
                         min = 10000;
@@ -752,16 +752,14 @@ namespace DRATAFEN.Classes
         }
         private void acumulateimage8(int size)
         {
-            // blocos is pixels8.Length / size, rounded down to a multiple of size. Each grid cell
-            // is the sum of a blocos x blocos patch, held in a ushort, so the sum wraps past
-            // 65535.
-            int blocos = pixels8.Length / size;
-            blocos = blocos * size;
+            // blocos is Width / size, the side of one patch. Each grid cell is the sum of a
+            // blocos x blocos patch, held in a ushort, so the sum wraps past 65535.
+            int blocos = Width / size;
             ushort temp;
             ushort[] acumulated = new ushort[size * size];
-            for (int i = 0; i < pixels8.Length / blocos * blocos; i++)
+            for (int i = 0; i < size; i++)
             {
-                for (int j = 0; j < pixels8.Length / blocos * blocos; j++)
+                for (int j = 0; j < size; j++)
                 {
                     temp = 0;
                     for (int m = 0; m < blocos; m++)
@@ -775,18 +773,19 @@ namespace DRATAFEN.Classes
             // The summed grid replaces pixels16 even for an 8-bit source, and min and max are
             // recomputed over the grid before it is drawn.
             pixels16 = acumulated;
+            Width = Height = size;
+            bitDepth = 16;
             setmaxandmin16();
             this.changescaleofpixelsdisplayed16(min, max);
         }
         private void acumulateimage16(int size)
         {
-            int blocos = pixels16.Length / size;
-            blocos = blocos * size;
+            int blocos = Width / size;
             ushort temp;
             ushort[] acumulated = new ushort[size*size];
-            for (int i = 0; i < pixels16.Length / blocos * blocos; i++)
+            for (int i = 0; i < size; i++)
             {
-                for (int j = 0; j < pixels16.Length / blocos * blocos; j++)
+                for (int j = 0; j < size; j++)
                 {
                     temp=0;
                     for (int m = 0; m < blocos ; m++)
@@ -798,6 +797,8 @@ namespace DRATAFEN.Classes
                 }
             }
             pixels16 = acumulated;
+            Width = Height = size;
+            bitDepth = 16;
             setmaxandmin16();
             this.changescaleofpixelsdisplayed16(min, max);
         }
@@ -944,7 +945,7 @@ namespace DRATAFEN.Classes
                 {
                     for (int j = 0; j < calc.Height; j++)
                     {
-                        for (int i = calc.X; i <= calc.X + calc.Width; i++)
+                        for (int i = calc.X; i < calc.X + calc.Width; i++)
                             histogram[(pixels8[i + (j + calc.Y) * Width] - min_max.X)]++;
                     }
                 }
@@ -952,7 +953,7 @@ namespace DRATAFEN.Classes
                 {
                     for (int j = 0; j < calc.Height; j++)
                     {
-                        for (int i = calc.X; i <= calc.X + calc.Width; i++)
+                        for (int i = calc.X; i < calc.X + calc.Width; i++)
                             histogram[(pixels16[i + (j + calc.Y) * Width] - min_max.X)]++;
                     }
                     
@@ -985,7 +986,7 @@ namespace DRATAFEN.Classes
                     histogram[i + 1] += histogram[i];
                 for (int i = 0; i < pixels8.Length; i++)
                     pixels8[i] = (byte)((histogram[pixels8[i]] - histogram[0])
-												 * nrBins / (pixels8.Length - histogram[0]));
+												 * (nrBins - 1) / (pixels8.Length - histogram[0]));
             }
             if (bitDepth == 16)
             {
@@ -1087,7 +1088,7 @@ namespace DRATAFEN.Classes
         }
         private void convolution16(int[,] kernel, Rectangle calc)
         {
-            ushort[] temp = new ushort[pixels16.Length];
+            ushort[] temp = (ushort[])pixels16.Clone();
             int value;
             int kernelsum = 0;
             for (int i = 0; i < kernel.GetLength(0); i++)
@@ -1109,14 +1110,14 @@ namespace DRATAFEN.Classes
                         {
                             // Taps outside the image are skipped, which acts as zero padding at
                             // the borders.
-                            if ((x + i >= 0) && (x + i < Width) && (y + j >= 0) && (y + j < Height))
+                            if ((x + i + calc.X >= 0) && (x + i + calc.X < Width) && (y + j + calc.Y >= 0) && (y + j + calc.Y < Height))
                                 value += pixels16[x + i + calc.X + (y + j + calc.Y) * Width] * kernel[i + (kernel.GetLength(0) / 2), j + (kernel.GetLength(1) / 2)];
                         }
                     }
                     // Takes the absolute value so negative responses from edge kernels still show,
                     // then casts to the pixel type. A 3x3 box of 1s over a flat area of 50 gives
                     // 450/9 = 50.
-                    temp[x + y * Width] = (ushort)Math.Abs(value / kernelsum);
+                    temp[x + calc.X + (y + calc.Y) * Width] = (ushort)Math.Abs(value / kernelsum);
                 }
             }
             pixels16 = temp;
@@ -1124,7 +1125,7 @@ namespace DRATAFEN.Classes
         }
         private void convolution8(int[,] kernel, Rectangle calc)
         {
-            byte[] temp = new byte[pixels8.Length];
+            byte[] temp = (byte[])pixels8.Clone();
             int value;
             int kernelsum = 0;
             for (int i = 0; i < kernel.GetLength(0); i++)
@@ -1142,11 +1143,11 @@ namespace DRATAFEN.Classes
                     {
                         for (int j = -(kernel.GetLength(1) / 2); j <= (kernel.GetLength(1) / 2); j++)
                         {
-                            if ((x + i >= 0) && (x + i < Width) && (y + j >= 0) && (y + j < Height))
+                            if ((x + i + calc.X >= 0) && (x + i + calc.X < Width) && (y + j + calc.Y >= 0) && (y + j + calc.Y < Height))
                                 value += pixels8[x + i + calc.X + (y + j + calc.Y) * Width] * kernel[i + (kernel.GetLength(0) / 2), j + (kernel.GetLength(1) / 2)];
                         }
                     }
-                    temp[x + y * Width] = (byte)Math.Abs(value / kernelsum);
+                    temp[x + calc.X + (y + calc.Y) * Width] = (byte)Math.Abs(value / kernelsum);
                 }
             }
             pixels8 = temp;
