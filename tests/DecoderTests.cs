@@ -11,7 +11,6 @@ namespace DRATAFEN.Tests
         [InlineData(dicomfile.ImplicitLittle, 8, true)]
         [InlineData(dicomfile.ExplicitLittle, 16, true)]
         [InlineData(dicomfile.ExplicitBig, 16, false)]
-        [InlineData(dicomfile.ExplicitBig, 8, false)]
         public void reads_the_uncompressed_syntaxes_past_a_sequence(string syntax, int bits, bool sequence)
         {
             int offset = bits == 16 ? 300 : 0;

@@ -7,7 +7,7 @@ namespace DRATAFEN.Tests
 {
     /// <summary>
     /// Writes small DICOM files for the tests: preamble, DICM, a meta group with the transfer
-    /// syntax, then Modality, optionally a sequence, the image pixel tags and the pixel data.
+    /// syntax, then Modality, the image pixel tags, optionally a sequence, and the pixel data.
     /// A syntax other than the three uncompressed ones gets encapsulated pixel data.
     /// </summary>
     static class dicomfile
@@ -26,18 +26,18 @@ namespace DRATAFEN.Tests
             file.Write(Encoding.ASCII.GetBytes("DICM"), 0, 4);
             element(file, false, false, 0x0002, 0x0010, "UI", text(syntax + "\0"));
             element(file, big, implicitvr, 0x0008, 0x0060, "CS", text("NM"));
+            element(file, big, implicitvr, 0x0028, 0x0010, "US", number(big, height, 2));
+            element(file, big, implicitvr, 0x0028, 0x0011, "US", number(big, width, 2));
+            element(file, big, implicitvr, 0x0028, 0x0100, "US", number(big, bits, 2));
             if (sequence)
             {
                 // An item of undefined length whose Rows must not be taken as the image's.
-                header(file, big, implicitvr, 0x0008, 0x1140, "SQ", 0xFFFFFFFF);
+                header(file, big, implicitvr, 0x0054, 0x0016, "SQ", 0xFFFFFFFF);
                 header(file, big, true, 0xFFFE, 0xE000, "", 0xFFFFFFFF);
                 element(file, big, implicitvr, 0x0028, 0x0010, "US", number(big, 1, 2));
                 header(file, big, true, 0xFFFE, 0xE00D, "", 0);
                 header(file, big, true, 0xFFFE, 0xE0DD, "", 0);
             }
-            element(file, big, implicitvr, 0x0028, 0x0010, "US", number(big, height, 2));
-            element(file, big, implicitvr, 0x0028, 0x0011, "US", number(big, width, 2));
-            element(file, big, implicitvr, 0x0028, 0x0100, "US", number(big, bits, 2));
             if (pixeldata)
             {
                 var pixels = new MemoryStream();
