@@ -138,19 +138,21 @@ namespace DRATAFEN.Classes
             return dd.dicomInfo;
         }
         /// <summary>
-        /// Inverts the pixel data itself, not just the display, then redraws over the stored min
-        /// and max.
+        /// Inverts the pixel data itself, not just the display, then recomputes min and max and
+        /// redraws over them.
         /// </summary>
         public Bitmap invertimage()
         {
             if (this.bitDepth == 8)
             {
                 this.invertpixels8();
+                this.setmaxandmin8();
                 this.changescaleofpixelsdisplayed8();
             }
             else
             {
                 this.invertpixels16();
+                this.setmaxandmin16();
                 this.changescaleofpixelsdisplayed16();
             }
             return bmp;
@@ -712,7 +714,7 @@ namespace DRATAFEN.Classes
                     for (int j = calc.X; j < calc.X + calc.Width; j++)
                     {
                         max = 0;
-                        min = 10000;
+                        min = 100000;
                         for (int m = 0; m < 5; m++)
                         {
                             if (pixels16[j + (i + calc.Y +m) * Width] > max)
@@ -734,7 +736,7 @@ namespace DRATAFEN.Classes
                     for (int j = calc.X; j <= calc.X + calc.Width-5; j++)
                     {
                         max = 0;
-                        min = 10000;
+                        min = 100000;
                         for (int m = 0; m < 5; m++)
                         {
                             if (pixels16[j + m + (i + calc.Y) * Width] > max)
@@ -845,7 +847,7 @@ namespace DRATAFEN.Classes
         }
         /// <summary>
         /// Zero cells are taken to mark bad data. A zero and its four neighbours are written as 0
-        /// in the new grid, and nonzero cells are copied across.
+        /// in the new grid, and the other cells are copied across.
         /// </summary>
         private void removebadpixels(int size)
         {
@@ -856,16 +858,16 @@ namespace DRATAFEN.Classes
                 {
                     if (pixels16[i + j * size] == 0)
                     {
-                        if (i - 1 > 0)
+                        if (i - 1 >= 0)
                             filtered[(i - 1) + j * (size )] = 0;
                         if (i + 1 < size)
                             filtered[(i + 1) + j * (size)] = 0;
-                        if (j - 1 > 0)
+                        if (j - 1 >= 0)
                             filtered[i + (j - 1) * (size)] = 0;
                         if(j+1<size)
                         filtered[i+(j+1)*(size)]=0;
                     }
-                    else
+                    else if ((i == 0 || pixels16[(i - 1) + j * size] != 0) && (j == 0 || pixels16[i + (j - 1) * size] != 0))
                         filtered[i + j * (size)] = pixels16[i + j * size];
 
                 }
@@ -986,26 +988,26 @@ namespace DRATAFEN.Classes
                     histogram[i + 1] += histogram[i];
                 for (int i = 0; i < pixels8.Length; i++)
                     pixels8[i] = (byte)((histogram[pixels8[i]] - histogram[0])
-												 * (nrBins - 1) / (pixels8.Length - histogram[0]));
+												 * (nrBins - 1) / Math.Max(1, pixels8.Length - histogram[0]));
             }
             if (bitDepth == 16)
             {
-                // The 16-bit path uses a fixed 4096 bins, so every pixels16 value must be below
-                // 4096 to index the table.
+                // The 16-bit path spreads the pixels over 4096 levels; the table has a bin for
+                // every ushort value, so any pixels16 value indexes it.
                 nrBins = 4096;
-                histogram = new int[nrBins];
+                histogram = new int[ushort.MaxValue + 1];
                 for (int i = 0; i < nrBins; i++)
                     histogram[i] = 0;
                 for (int i = 0; i < pixels16.Length; i++)
                     histogram[pixels16[i]]++;
-                for (int i = 0; i < nrBins - 1; i++)
+                for (int i = 0; i < histogram.Length - 1; i++)
                     histogram[i + 1] += histogram[i];
 
                 // Because the counts are cumulative, max here is the total pixel count and min is
                 // the smallest running total.
                 int min = 1000000000;
                 int max = 0;
-                for (int i = 0; i < nrBins; i++)
+                for (int i = 0; i < histogram.Length; i++)
                 {
                     if (histogram[i] > max)
                         max = histogram[i];

@@ -83,11 +83,12 @@ namespace DRATAFEN.Tests
             Bitmap inverted = image.invertimage();
             Assert.Equal(70, image.returnvalue(0, 0));
             Assert.Equal(0, image.returnvalue(3, 1));
-            Assert.Equal(218, gray(inverted, 0, 0));
+            Assert.Equal(255, gray(inverted, 0, 0));
             Assert.Equal(0, gray(inverted, 3, 1));
+            Assert.Equal(new Point(0, 70), new Point(image.getmin(), image.getmax()));
 
             image.changecolortype(true);
-            Assert.Equal(10, image.returnvalue(0, 0));
+            Assert.Equal(0, image.returnvalue(0, 0));
             Assert.Equal(255, gray(image.display(), 3, 1));
         }
 
@@ -114,14 +115,18 @@ namespace DRATAFEN.Tests
         }
 
         [Theory]
-        [InlineData(8, 255)]
-        [InlineData(16, 4095)]
-        public void job7_equalizes_over_the_full_range(int bits, int top)
+        [InlineData(8, 255, 10)]
+        [InlineData(16, 4095, 5000)]
+        public void job7_equalizes_over_the_full_range(int bits, int top, int step)
         {
-            dicomimage image = dicomfile.open(bits, 4, 2, (x, y) => 10 * (x + 1));
+            dicomimage image = dicomfile.open(bits, 4, 2, (x, y) => step * (x + 1));
             image.histogramequalizataion();
             int[] row = Enumerable.Range(0, 4).Select(x => image.returnvalue(x, 1)).ToArray();
             Assert.Equal(new[] { top / 4, top / 2, top * 3 / 4, top }, row);
+
+            dicomimage black = dicomfile.open(bits, 2, 2, (x, y) => 0);
+            black.histogramequalizataion();
+            Assert.Equal(0, black.returnvalue(1, 1));
         }
 
         [Theory]
@@ -168,7 +173,7 @@ namespace DRATAFEN.Tests
             Assert.Equal(1664, image.returnvalue(5, 5));
             Assert.Equal(1632, image.returnvalue(6, 5));
             Assert.Equal(1600, image.returnvalue(7, 7));
-            foreach (Point edge in new[] { new Point(0, 7), new Point(15, 7), new Point(7, 0), new Point(7, 15) })
+            foreach (Point edge in new[] { new Point(0, 7), new Point(15, 7), new Point(7, 0), new Point(7, 15), new Point(1, 7), new Point(7, 1) })
                 Assert.Equal(0, image.returnvalue(edge.X, edge.Y));
             Assert.Equal(new Size(16, 16), image.display().Size);
             Assert.Equal(64.0 / 3264, image.IntegralUnifform(new Rectangle(4, 4, 4, 4)), 6);
@@ -180,6 +185,8 @@ namespace DRATAFEN.Tests
             dicomimage image = spots();
             Assert.Equal(0.1, image.IntegralUnifform(new Rectangle(0, 0, 10, 10)), 6);
             Assert.Equal(5, image.DifferentialUnifform(new Rectangle(10, 10, 5, 5)), 4);
+            dicomimage high = dicomfile.open(16, 5, 5, (x, y) => 20000 + 100 * y);
+            Assert.Equal(40000.0 / 40400, high.DifferentialUnifform(new Rectangle(0, 0, 5, 5)), 4);
         }
 
         [Fact]
