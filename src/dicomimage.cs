@@ -23,8 +23,8 @@ namespace DRATAFEN.Classes
         private int max;
         private int min;
         private Bitmap bmp;
-        private int odlM;
-        private int odlm;
+        private int oldM;
+        private int oldm;
         private bool zeroiswhite;
         #region GENERATES
         public dicomimage()
@@ -63,11 +63,11 @@ namespace DRATAFEN.Classes
         }
         public int getoldm()
         {
-            return this.odlm;
+            return this.oldm;
         }
         public int getoldM()
         {
-            return this.odlM;
+            return this.oldM;
         }
         public int getmin()
         {
@@ -93,13 +93,13 @@ namespace DRATAFEN.Classes
             zeroiswhite = type;
         }
         /// <summary>
-        /// Records the window as odlm and odlM so getoldm and getoldM can return the last range
+        /// Records the window as oldm and oldM so getoldm and getoldM can return the last range
         /// used.
         /// </summary>
         public Bitmap display(int m, int M)
         {
-            this.odlm = m;
-            this.odlM = M;
+            this.oldm = m;
+            this.oldM = M;
 
             if (this.bitDepth == 8)
             {
@@ -236,8 +236,8 @@ namespace DRATAFEN.Classes
         }
         private unsafe void changescaleofpixelsdisplayed8(int m, int M)
         {
-            odlm = m;
-            odlM = M;
+            oldm = m;
+            oldM = M;
             
             double step = Math.Abs(Convert.ToDouble(M - m));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
@@ -312,8 +312,8 @@ namespace DRATAFEN.Classes
         }
         private unsafe void changescaleofpixelsdisplayed16(int m, int M)
         {
-            odlm = m;
-            odlM = M;
+            oldm = m;
+            oldM = M;
 
             double step = Math.Abs(Convert.ToDouble(M - m));
             bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
