@@ -35,14 +35,12 @@ namespace DRATAFEN.Classes
         }
         public dicomimage(ushort[] dicominfo)
         {
-            pixels16 = new ushort[dicominfo.Length];
             pixels16 = dicominfo;
             pixels8 = null;
             zeroiswhite = false;
         }
         public dicomimage(byte[] dicominfo)
         {
-            pixels8 = new byte[dicominfo.Length];
             pixels8 = dicominfo;
             pixels16 = null;
             zeroiswhite = false;
@@ -445,22 +443,22 @@ namespace DRATAFEN.Classes
             {
                 unsafe
                 {
-                    byte color;
+                    double color;
                     for (int i = 0; i < data.Height; i++)
                     {
                         byte* row = (byte*)data.Scan0 + (i * data.Stride);
                         for (int j = 0; j < data.Width; j++)
                         {
                             // Clamped to 0..255 before the cast to byte, so a pixel outside
-                            // min..max (as after invertimage) shows black or white.
-                            color = (byte)Math.Max(0, Math.Min(255, Convert.ToDouble(pixels16[i * data.Width + j] - min) * 255 / step));
+                            // min..max shows black or white.
+                            color = Convert.ToDouble(pixels16[i * data.Width + j] - min) * 255 / step;
                             if (color > 255)
                                 color = 255;
                             if (color < 0)
                                 color = 0;
-                            *(row + j * 3) = color;
-                            *(row + j * 3 + 1) = color;
-                            *(row + j * 3 + 2) = color;
+                            *(row + j * 3) = (byte)color;
+                            *(row + j * 3 + 1) = (byte)color;
+                            *(row + j * 3 + 2) = (byte)color;
 
 
                         }
@@ -472,20 +470,20 @@ namespace DRATAFEN.Classes
             {
                 unsafe
                 {
-                    byte color;
+                    double color;
                     for (int i = 0; i < data.Height; i++)
                     {
                         byte* row = (byte*)data.Scan0 + (i * data.Stride);
                         for (int j = 0; j < data.Width; j++)
                         {
-                            color = (byte)Math.Max(0, Math.Min(255, Convert.ToDouble(max - pixels16[i * data.Width + j]) * 255 / step));
+                            color = Convert.ToDouble(max - pixels16[i * data.Width + j]) * 255 / step;
                             if (color > 255)
                                 color = 255;
                             if (color < 0)
                                 color = 0;
-                            *(row + j * 3) = color;
-                            *(row + j * 3 + 1) = color;
-                            *(row + j * 3 + 2) = color;
+                            *(row + j * 3) = (byte)color;
+                            *(row + j * 3 + 1) = (byte)color;
+                            *(row + j * 3 + 2) = (byte)color;
 
                         }
                     }
@@ -668,7 +666,7 @@ namespace DRATAFEN.Classes
         {
             Point min_max = this.maxandmin(calc);
 
-            return (double)(min_max.Y - min_max.X) / (double)(min_max.Y + min_max.X);
+            return (double)(min_max.Y - min_max.X) / (min_max.Y + min_max.X);
             
         }
         public double DifferentialUnifform(Rectangle calc)
@@ -750,7 +748,7 @@ namespace DRATAFEN.Classes
                     }
                 }
             }
-            return mainvalue=mainvalue*100;
+            return mainvalue * 100;
         }
         private void acumulateimage8(int size)
         {
