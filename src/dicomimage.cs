@@ -521,7 +521,7 @@ namespace DRATAFEN.Classes
             }
         }
         #endregion
-        #region STATISTISTICS
+        #region STATISTICS
         
          public Point maxandmin(Rectangle calc)
         {
