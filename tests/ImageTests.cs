@@ -6,9 +6,9 @@ using Xunit;
 namespace DRATAFEN.Tests
 {
     /// <summary>
-    /// One test a job of shared/JOBS.md, each on a dicomimage opened from a DICOM file.
+    /// The calls of dicomimage, each on an image opened from a DICOM file.
     /// </summary>
-    public class JobTests
+    public class ImageTests
     {
         // 4x2 image of 10, 20, ..., 80 in reading order.
         static dicomimage ramp(int bits)
@@ -31,7 +31,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job1_opens_a_dicom_file()
+        public void opens_a_dicom_file()
         {
             dicomimage image = ramp(16);
             Assert.Equal(4, image.getwidth());
@@ -42,7 +42,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job2_lists_the_tags()
+        public void lists_the_tags()
         {
             var tags = ramp(16).tags();
             Assert.Contains("0002,0010 UI: " + dicomfile.ExplicitLittle, tags);
@@ -54,7 +54,7 @@ namespace DRATAFEN.Tests
         [Theory]
         [InlineData(8)]
         [InlineData(16)]
-        public void job3_shows_the_image_in_a_window(int bits)
+        public void shows_the_image_in_a_window(int bits)
         {
             dicomimage image = ramp(bits);
             Bitmap full = image.display();
@@ -77,7 +77,7 @@ namespace DRATAFEN.Tests
         [Theory]
         [InlineData(8)]
         [InlineData(16)]
-        public void job4_inverts_about_the_max(int bits)
+        public void inverts_about_the_max(int bits)
         {
             dicomimage image = ramp(bits);
             Bitmap inverted = image.invertimage();
@@ -93,7 +93,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job5_measures_an_area_up_to_the_last_column_and_row()
+        public void measures_an_area_up_to_the_last_column_and_row()
         {
             dicomimage image = ramp(16);
             var all = new Rectangle(0, 0, 4, 2);
@@ -106,7 +106,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job6_histogram_of_an_area()
+        public void histogram_of_an_area()
         {
             dicomimage image = dicomfile.open(8, 3, 2, (x, y) => x == 2 && y == 1 ? 13 : 10 + x);
             Assert.Equal(new double[] { 2, 2, 1, 1 }, image.generatehistogram(new Rectangle(0, 0, 3, 2)));
@@ -117,7 +117,7 @@ namespace DRATAFEN.Tests
         [Theory]
         [InlineData(8, 255, 10)]
         [InlineData(16, 4095, 5000)]
-        public void job7_equalizes_over_the_full_range(int bits, int top, int step)
+        public void equalizes_over_the_full_range(int bits, int top, int step)
         {
             dicomimage image = dicomfile.open(bits, 4, 2, (x, y) => step * (x + 1));
             image.histogramequalizataion();
@@ -132,7 +132,7 @@ namespace DRATAFEN.Tests
         [Theory]
         [InlineData(8)]
         [InlineData(16)]
-        public void job8_filters_the_image_or_an_area(int bits)
+        public void filters_the_image_or_an_area(int bits)
         {
             int[,] box = { { 1, 1, 1 }, { 1, 1, 1 }, { 1, 1, 1 } };
             dicomimage image = dicomfile.open(bits, 8, 8, (x, y) => 50);
@@ -151,7 +151,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job9_crops_an_area()
+        public void crops_an_area()
         {
             dicomimage crop = ramp(8).getimagerectangle(new Rectangle(1, 0, 3, 2));
             Assert.Equal(16, crop.bitdepth());
@@ -164,7 +164,7 @@ namespace DRATAFEN.Tests
         [Theory]
         [InlineData(8)]
         [InlineData(16)]
-        public void job10_uniformity_grid(int bits)
+        public void uniformity_grid(int bits)
         {
             dicomimage image = dicomfile.open(bits, 64, 64, (x, y) => x / 4 == 5 && y / 4 == 5 ? 116 : 100);
             image.uniformidity(16);
@@ -180,7 +180,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job10_integral_and_differential_uniformity()
+        public void integral_and_differential_uniformity()
         {
             dicomimage image = spots();
             Assert.Equal(0.1, image.IntegralUnifform(new Rectangle(0, 0, 10, 10)), 6);
@@ -190,7 +190,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job11_previews()
+        public void previews()
         {
             dicomimage image = dicomfile.open(16, 8, 8, (x, y) => x + 10 * y);
             Assert.Equal(new ushort[] { 0, 2, 4, 6, 20, 22 }, image.preview16(4).Take(6));
@@ -199,7 +199,7 @@ namespace DRATAFEN.Tests
         }
 
         [Fact]
-        public void job12_profiles_and_projections()
+        public void profiles_and_projections()
         {
             dicomimage image = ramp(16);
             Assert.Equal(new double[] { 30, 70 }, image.returnbrightprofilevertical(new Rectangle(1, 0, 3, 2)));
